@@ -131,7 +131,7 @@ namespace RepoBazooka
             // The shop price is four times the value, so 1250 x 4 = 5000 for both ends of the
             // range.
             Check(PrefabFactory.Item.value.valueMin == 1250 && PrefabFactory.Item.value.valueMax == 1250, "Default native shop value x4 gives exactly $5000");
-            Check(PrefabFactory.Item.maxAmountInShop == 1 && PrefabFactory.Item.itemSecretShopType == SemiFunc.itemSecretShopType.Default, "Normal bazooka eligible for regular shop pool");
+            Check(PrefabFactory.Item.maxAmountInShop == 1 && PrefabFactory.Item.itemSecretShopType == SemiFunc.itemSecretShopType.none, "Normal bazooka eligible for regular shop pool");
             Check(PrefabFactory.TestItem.maxAmountInShop == 0, "TEST bazooka excluded from native shop pool");
             Check(stats.itemDictionary.ContainsKey("Item Chubby Bazooka TEST V021") && NetworkPrefabs.HasNetworkPrefab("Items/Item Chubby Bazooka TEST V021"), "Separate TEST save/network identity registered");
             Check(!prefab.GetComponent<BazookaBehaviour>().InfiniteAmmo && PrefabFactory.TestPrefab.GetComponent<BazookaBehaviour>().InfiniteAmmo, "Only TEST template has infinite ammo");
