@@ -30,7 +30,7 @@ public class PluginTests
     public void RunManagerWakeBuildsTheBazookaOnce()
     {
         Host.Load();
-        Host.StartRun();
+        Example.Run.Start();
         var prefab = PrefabFactory.Prefab;
         Assert.True(BazookaRuntime.Instance);
         var meshes = prefab.transform.Find("bazooka_Visual").GetComponentsInChildren<MeshFilter>(true);
@@ -57,7 +57,7 @@ public class PluginTests
     public void RunStartStatsPutsBothItemsIntoTheDictionary()
     {
         Host.Load("[Shop]\nPrice = 8000\n");
-        Host.StartRun();
+        Example.Run.Start();
         var items = StatsManager.instance.itemDictionary;
         Assert.Same(PrefabFactory.Item, items[PrefabFactory.ItemId]);
         Assert.Same(PrefabFactory.TestItem, items[PrefabFactory.TestItemId]);
@@ -69,7 +69,7 @@ public class PluginTests
     public void DestroyingASpawnedBazookaKeepsTheSharedIcon()
     {
         Host.Load();
-        Host.StartRun();
+        Example.Run.Start();
         Object.Destroy(REPOLib.Modules.Items.SpawnItem(PrefabFactory.Item, Vector3.zero, Quaternion.identity));
         var handgun = Object.Instantiate(Resources.Load<GameObject>("items/items/Item Gun Handgun"), Vector3.zero, Quaternion.identity);
         var handgunIcon = handgun.GetComponent<ItemAttributes>().icon;
