@@ -26,7 +26,7 @@ namespace Photon.Pun
         public static bool IsMasterClient => LocalPlayer.IsMasterClient;
     }
 
-    public enum RpcTarget { All, Others, MasterClient, AllBuffered }
+    public enum RpcTarget { All, AllBuffered }
 
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class PunRPC : Attribute { }

@@ -100,10 +100,7 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
-            => new() { texture = texture };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new();
     }
 
     public struct GradientColorKey
@@ -242,7 +239,7 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         private float[] data;
-        public int frequency { get; private set; }
+        private int frequency;
         public int samples => data.Length;
         public float length => (float)samples / frequency;
 

@@ -22,7 +22,7 @@ namespace UnityEngine
         internal static void Reset() => time = unscaledTime = deltaTime = 0f;
     }
 
-    public enum KeyCode { None = 0, F6 = 287, F7 = 288 }
+    public enum KeyCode { F7 = 288 }
 
     public static class Input
     {
