@@ -71,13 +71,14 @@ public class Object
 
     private static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)
     {
-        var clone = new GameObject(source.name) { layer = source.layer, tag = source.tag };
-        clone.activeSelf = source.activeSelf;
+        // The copy stays inactive while it is built, so nothing in it wakes before its fields are set.
+        var clone = new GameObject(source.name) { layer = source.layer, tag = source.tag, activeSelf = false };
         map[source] = clone;
         foreach (var c in source.components)
             map[c] = c is Transform ? clone.transform : clone.Attach((Component)Activator.CreateInstance(c.GetType()), false);
         foreach (var child in source.transform.children)
             CopyTree(child.gameObject, map).transform.SetParent(clone.transform, false);
+        clone.activeSelf = source.activeSelf;
         return clone;
     }
 
