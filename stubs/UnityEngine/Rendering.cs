@@ -118,8 +118,8 @@ namespace UnityEngine
 
     public sealed class Gradient
     {
-        public GradientColorKey[] colorKeys;
-        public GradientAlphaKey[] alphaKeys;
+        private GradientColorKey[] colorKeys;
+        private GradientAlphaKey[] alphaKeys;
 
         public void SetKeys(GradientColorKey[] colors, GradientAlphaKey[] alphas)
         {
@@ -211,8 +211,8 @@ namespace UnityEngine
         public VelocityOverLifetimeModule velocityOverLifetime { get; } = new();
         public SizeOverLifetimeModule sizeOverLifetime { get; } = new();
         public ColorOverLifetimeModule colorOverLifetime { get; } = new();
-        public bool isPlaying { get; private set; }
-        public int emitted { get; private set; }
+        private bool isPlaying;
+        private int emitted;
 
         public void Play() => isPlaying = true;
         public void Stop(bool withChildren, ParticleSystemStopBehavior behavior) => isPlaying = false;
@@ -261,7 +261,7 @@ namespace UnityEngine
         public float spatialBlend, minDistance, maxDistance, volume = 1f, dopplerLevel = 1f;
         public AudioRolloffMode rolloffMode;
         public Audio.AudioMixerGroup outputAudioMixerGroup;
-        public bool isPlaying { get; private set; }
+        private bool isPlaying;
         public void Play() => isPlaying = true;
     }
 }
