@@ -83,7 +83,8 @@ namespace BepInEx.Configuration
             if (written.TryGetValue((section, key), out var text))
             {
                 try { entry.Value = (T)(typeof(T).IsEnum ? Enum.Parse(typeof(T), text) : Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture)); }
-                catch (FormatException) { }
+                // A value the file can't read (an unknown name, a word in a number field) leaves the default.
+                catch (Exception e) when (e is FormatException or ArgumentException or OverflowException) { }
             }
             entries.Add(entry);
             Save();

@@ -12,17 +12,19 @@ public class PlayTests
     private static Vector3 Eye => Camera.main.transform.position;
 
     [Fact]
-    public void SpawnKeySpawnsOneTestBazookaAheadOfTheCamera()
+    public void TheConfiguredSpawnKeySpawnsOneTestBazookaAheadOfTheCamera()
     {
-        Host.Load("[Testing]\nEnableInfiniteAmmoSpawn = true\n");
+        Host.Load("[Testing]\nEnableInfiniteAmmoSpawn = true\nInfiniteAmmoSpawnKey = F8\n");
         Run.Start();
         Run.Player();
         Run.Frames(1, KeyCode.F7);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<BazookaBehaviour>());
+        Run.Frames(1, KeyCode.F8);
         var spawned = Assert.Single(UnityEngine.Object.FindObjectsOfType<BazookaBehaviour>());
         Assert.True(spawned.InfiniteAmmo);
         Assert.True(spawned.transform.position == Eye + Vector3.forward * 1.4f);
         Assert.Contains("BAZOOKA_TEST_SPAWN", Host.Log);
-        Run.Frames(100, KeyCode.F7);
+        Run.Frames(100, KeyCode.F8);
         Assert.Single(UnityEngine.Object.FindObjectsOfType<BazookaBehaviour>());
     }
 

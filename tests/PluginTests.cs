@@ -12,7 +12,7 @@ public class PluginTests
     [Fact]
     public void PluginLoadsAsTheLoaderLoadsIt()
     {
-        Host.Load("[Damage]\nRadius = 4.5\nMaxDamage = 9999\n\n[Ammo]\nStartingRockets = 0\n");
+        Host.Load("[Damage]\nRadius = 4.5\nMaxDamage = 9999\n\n[Ammo]\nStartingRockets = 0\n\n[Testing]\nInfiniteAmmoSpawnKey = Banana\n");
         string config = File.ReadAllText(Host.ConfigPath);
         foreach (var line in new[] { "Price = 5000", "StartingRockets = 1", "EnableInfiniteAmmoSpawn = False", "InfiniteAmmoSpawnKey = F7",
             "SpawnCooldownSeconds = 3", "Radius = 4.5", "MaxDamage = 500", "DistanceFalloff = True", "RequireLineOfSight = True",

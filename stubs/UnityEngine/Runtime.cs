@@ -22,7 +22,7 @@ namespace UnityEngine
         internal static void Reset() => time = unscaledTime = deltaTime = 0f;
     }
 
-    public enum KeyCode { F7 = 288 }
+    public enum KeyCode { F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, F13, F14, F15 }
 
     public static class Input
     {
