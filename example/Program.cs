@@ -13,12 +13,17 @@ public static class Program
 {
     public static int Main()
     {
+        // With --bazooka-selftest the plugin's Awake runs the checks and ends the process.
+        Run.Play(Load());
+        return 0;
+    }
+
+    /// <summary>Loads the plugins as the loader does, each on a new GameObject.</summary>
+    public static Plugin Load()
+    {
         // The item library's plugin loads first, as the bazooka depends on it.
         new GameObject("REPOLib").AddComponent<REPOLib.Plugin>();
-        // With --bazooka-selftest the plugin's Awake runs the checks and ends the process.
-        var plugin = new GameObject(Plugin.Id).AddComponent<Plugin>();
-        Run.Play(plugin);
-        return 0;
+        return new GameObject(Plugin.Id).AddComponent<Plugin>();
     }
 }
 
@@ -71,6 +76,8 @@ public static class Run
         return enemy;
     }
 
+    public static int Health(EnemyHealth enemy) => (int)HarmonyLib.AccessTools.Field(typeof(EnemyHealth), "healthCurrent").GetValue(enemy);
+
     public static GameObject Wall(Vector3 at, Vector3 size)
     {
         var wall = GameObject.CreatePrimitive(PrimitiveType.Cube);
@@ -114,7 +121,7 @@ public static class Run
         var battery = item.GetComponent<ItemBattery>();
         int bars = Mathf.RoundToInt(battery.batteryLife * battery.batteryBars / 100f);
         Console.WriteLine($"Shots: {first}, {second}, {third}");
-        Console.WriteLine($"Enemy health: {(int)HarmonyLib.AccessTools.Field(typeof(EnemyHealth), "healthCurrent").GetValue(enemy)} of {enemy.health}");
+        Console.WriteLine($"Enemy health: {Health(enemy)} of {enemy.health}");
         Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}: battery {1:F1}, {2} of {3} bars", item.name, battery.batteryLife, bars, battery.batteryBars));
         Console.WriteLine($"Rockets flying: {UnityEngine.Object.FindObjectsOfType<Rocket>().Length}");
     }

@@ -34,11 +34,8 @@ public static class Host
             File.WriteAllText(ConfigPath, config);
         }
         Console.SetOut(log = new StringWriter());
-        new GameObject("REPOLib").AddComponent<REPOLib.Plugin>();
-        return new GameObject(Plugin.Id).AddComponent<Plugin>();
+        return Example.Program.Load();
     }
-
-    public static int Health(EnemyHealth enemy) => (int)AccessTools.Field(typeof(EnemyHealth), "healthCurrent").GetValue(enemy);
 
     /// <summary>A bazooka spawned ahead of the camera as a purchase would, and held by the player.</summary>
     public static BazookaBehaviour Held(PhysGrabber holder, bool test = false)

@@ -131,7 +131,7 @@ public class PlayTests
         Run.Frames(20);
         var centre = UnityEngine.Object.FindObjectOfType<Effects>().transform.position;
         float distance = Vector3.Distance(centre, enemy.transform.position) - 0.5f;
-        Assert.Equal((int)Math.Round(200 * (1 - 0.5 * distance / 4)), 500 - Host.Health(enemy));
+        Assert.Equal((int)Math.Round(200 * (1 - 0.5 * distance / 4)), 500 - Run.Health(enemy));
     }
 
     [Theory]
@@ -147,8 +147,8 @@ public class PlayTests
         var far = Run.Enemy(Eye + new Vector3(4, 0, 5.9f));
         gun.Shoot();
         Run.Frames(20);
-        Assert.Equal(lineOfSight, Host.Health(covered) == 500);
-        Assert.Equal(500, Host.Health(far));
+        Assert.Equal(lineOfSight, Run.Health(covered) == 500);
+        Assert.Equal(500, Run.Health(far));
     }
 
     [Fact]

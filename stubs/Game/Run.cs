@@ -7,7 +7,7 @@ using UnityEngine.Audio;
 
 public static class SemiFunc
 {
-    public enum itemVolume { small, medium, large }
+    public enum itemVolume { small, large }
     public enum itemSecretShopType { none, shelf }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -19,8 +19,6 @@ public class Object
     public static implicit operator bool(Object o) => Alive(o);
     public static bool operator ==(Object a, Object b) => Alive(a) || Alive(b) ? ReferenceEquals(a, b) : true;
     public static bool operator !=(Object a, Object b) => !(a == b);
-    public override bool Equals(object other) => ReferenceEquals(this, other);
-    public override int GetHashCode() => base.GetHashCode();
 
     public static void Destroy(Object o) => Destroy(o, 0f);
     public static void Destroy(Object o, float seconds)

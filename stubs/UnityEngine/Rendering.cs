@@ -1,5 +1,6 @@
 // Stand-in for the game engine's meshes, materials, textures, particles, lights and sound
-// (UnityEngine). Nothing is drawn or played: these objects hold what the plugin sets.
+// (UnityEngine). Nothing is drawn or played: these objects hold what the plugin sets, and the calls
+// that would draw or play do nothing.
 using System;
 using System.Collections.Generic;
 
@@ -56,14 +57,13 @@ namespace UnityEngine
     public sealed class Material : Object
     {
         private readonly Shader shader;
-        private readonly Dictionary<string, object> values = new();
         public Color color;
         public Texture2D mainTexture;
 
         public Material(Shader shader) => this.shader = shader;
         public bool HasProperty(string property) => Array.IndexOf(shader.declared, property) >= 0;
-        public void SetFloat(string property, float value) => values[property] = value;
-        public void SetColor(string property, Color value) => values[property] = value;
+        public void SetFloat(string property, float value) { }
+        public void SetColor(string property, Color value) { }
     }
 
     public enum TextureFormat { RGBA32 = 4 }
@@ -71,7 +71,6 @@ namespace UnityEngine
 
     public sealed class Texture2D : Object
     {
-        private Color[] pixels;
         public int width { get; private set; }
         public int height { get; private set; }
         public TextureWrapMode wrapMode;
@@ -80,10 +79,9 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            pixels = new Color[width * height];
         }
 
-        public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
+        public void SetPixel(int x, int y, Color color) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
         /// <summary>Takes the size from a PNG's header; false for bytes that are not a PNG.</summary>
@@ -93,7 +91,6 @@ namespace UnityEngine
             if (data.Length < 24 || !data.AsSpan(0, 8).SequenceEqual(signature)) return false;
             width = System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(16));
             height = System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(20));
-            pixels = new Color[width * height];
             return true;
         }
     }
@@ -118,14 +115,7 @@ namespace UnityEngine
 
     public sealed class Gradient
     {
-        private GradientColorKey[] colorKeys;
-        private GradientAlphaKey[] alphaKeys;
-
-        public void SetKeys(GradientColorKey[] colors, GradientAlphaKey[] alphas)
-        {
-            colorKeys = colors;
-            alphaKeys = alphas;
-        }
+        public void SetKeys(GradientColorKey[] colors, GradientAlphaKey[] alphas) { }
     }
 
     public struct Keyframe
@@ -211,12 +201,10 @@ namespace UnityEngine
         public VelocityOverLifetimeModule velocityOverLifetime { get; } = new();
         public SizeOverLifetimeModule sizeOverLifetime { get; } = new();
         public ColorOverLifetimeModule colorOverLifetime { get; } = new();
-        private bool isPlaying;
-        private int emitted;
 
-        public void Play() => isPlaying = true;
-        public void Stop(bool withChildren, ParticleSystemStopBehavior behavior) => isPlaying = false;
-        public void Emit(EmitParams emitParams, int count) => emitted += count;
+        public void Play() { }
+        public void Stop(bool withChildren, ParticleSystemStopBehavior behavior) { }
+        public void Emit(EmitParams emitParams, int count) { }
     }
 
     public sealed class ParticleSystemRenderer : Renderer
@@ -261,8 +249,7 @@ namespace UnityEngine
         public float spatialBlend, minDistance, maxDistance, volume = 1f, dopplerLevel = 1f;
         public AudioRolloffMode rolloffMode;
         public Audio.AudioMixerGroup outputAudioMixerGroup;
-        private bool isPlaying;
-        public void Play() => isPlaying = true;
+        public void Play() { }
     }
 }
 
