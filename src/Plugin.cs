@@ -50,7 +50,7 @@ public static ConfigEntry<float> PlayerDamageRadius;
         // In normal play prefabs are built only once RunManager wakes; the self-test builds them
         // at once and exits with 1 on failure or 0 on success.
         try { if (SelfTest){ PrefabFactory.Register(); RuntimeChecks.Run(); } else Logger.LogInfo("Bazooka 0.3.0 ready; waiting for the real RunManager scene before constructing persistent prefabs."); }
-        catch (Exception e){ Logger.LogError(e); if (SelfTest){ RuntimeChecks.Fail(e); Environment.Exit(1);} }
+        catch (Exception e){ Logger.LogError(e); if (SelfTest){ try { RuntimeChecks.Fail(e); } finally { Environment.Exit(1); } } }
         if (SelfTest) Environment.Exit(0);
     }
     public void HandleInput()
