@@ -25,12 +25,12 @@ namespace RepoBazooka
                 int index = Array.IndexOf(args, "--bazooka-report");
                 // Without a "--bazooka-report" argument followed by a value, the report goes next
                 // to the plugin assembly. A trailing flag with no path also falls back here.
-                if (index < 0 || index + 1 >= args.Length) return Path.Combine(Paths(), "runtime-checks.txt");
+                if (index < 0 || index + 1 >= args.Length) return Path.Combine(PluginDirectory(), "runtime-checks.txt");
                 return args[index + 1];
             }
         }
 
-        private static string Paths()
+        private static string PluginDirectory()
         {
             return Path.GetDirectoryName(typeof(Plugin).Assembly.Location);
         }
@@ -202,13 +202,12 @@ namespace RepoBazooka
             // 0.25 s x 18 m/s = 4.5 m, which reaches the face at z 103.99.
             collidingRocket.Step(0.25f);
             // "finished" is private, so it is read by reflection.
-            bool collidingFinished = (bool)typeof(Rocket).GetField("finished", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(collidingRocket);
-            Check(collidingFinished, "Rocket collision stops simulation instead of tunnelling through wall");
+            Check((bool)typeof(Rocket).GetField("finished", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(collidingRocket), "Rocket collision stops simulation instead of tunnelling through wall");
             // Rocket 1000 is still flying, so exactly one entry remains after 1001 impacts.
             Check(sharedOwner.ActiveRockets == 1, "Impact removes the correct shot from the active projectile table");
             Check(UnityEngine.Object.FindObjectsOfType<Effects>().Length == 1, "Authoritative impact creates the blast visual");
-            Effects fireball = UnityEngine.Object.FindObjectOfType<Effects>();
-            Check(fireball.GetComponentsInChildren<ParticleSystem>().Length == 4 && fireball.GetComponentsInChildren<Collider>().Length == 0,
+            Effects blast = UnityEngine.Object.FindObjectOfType<Effects>();
+            Check(blast.GetComponentsInChildren<ParticleSystem>().Length == 4 && blast.GetComponentsInChildren<Collider>().Length == 0,
                 "Actual blast creates flash/fire/sparks/smoke without gameplay colliders");
             Check(gun.gunRecoilForce > 3.2f, "Held physical recoil increased while weapon mass stays unchanged");
             Check(VfxLight.Active <= 6, "Dynamic VFX light budget bounded to six");
@@ -244,39 +243,39 @@ namespace RepoBazooka
         {
             // The TEST template is cloned so its infinite-ammo state is checked on a copy, not the
             // shared template.
-            GameObject ctrlG = UnityEngine.Object.Instantiate(PrefabFactory.TestPrefab, PrefabFactory.Storage.transform, false);
-            BazookaBehaviour ctrlB = ctrlG.GetComponent<BazookaBehaviour>();
-            ItemGun ctrlGun = ctrlG.GetComponent<ItemGun>();
-            ItemBattery ctrlBattery = ctrlG.GetComponent<ItemBattery>();
-            AccessTools.Field(typeof(ItemGun), "itemBattery").SetValue(ctrlGun, ctrlBattery);
-            AccessTools.Field(typeof(ItemBattery), "itemAttributes").SetValue(ctrlBattery, ctrlG.GetComponent<ItemAttributes>());
-            ctrlG.GetComponent<PhysGrabObject>().playerGrabbing.Add(holder);
-            ctrlG.GetComponent<AmmoPolicy>().Initialize();
+            GameObject testCopy = UnityEngine.Object.Instantiate(PrefabFactory.TestPrefab, PrefabFactory.Storage.transform, false);
+            BazookaBehaviour testBazooka = testCopy.GetComponent<BazookaBehaviour>();
+            ItemGun testGun = testCopy.GetComponent<ItemGun>();
+            ItemBattery testBattery = testCopy.GetComponent<ItemBattery>();
+            AccessTools.Field(typeof(ItemGun), "itemBattery").SetValue(testGun, testBattery);
+            AccessTools.Field(typeof(ItemBattery), "itemAttributes").SetValue(testBattery, testCopy.GetComponent<ItemAttributes>());
+            testCopy.GetComponent<PhysGrabObject>().playerGrabbing.Add(holder);
+            testCopy.GetComponent<AmmoPolicy>().Initialize();
             // Unlike the normal template, this clone is not marked held through a grabber reset.
             // Its grab is added above so Shoot passes the held rule.
-            Check(ctrlB.InfiniteAmmo && ctrlBattery.batteryBars == 6, "Cloned TEST prefab retains isolated ammo policy");
+            Check(testBazooka.InfiniteAmmo && testBattery.batteryBars == 6, "Cloned TEST prefab retains isolated ammo policy");
             Sprite icon = Assets.ItemIcon();
             // Running the destroy hook directly checks that destroying one item does not destroy
             // the shared icon sprite.
-            AccessTools.Method(typeof(ItemAttributes), "OnDestroy").Invoke(ctrlG.GetComponent<ItemAttributes>(), null);
+            AccessTools.Method(typeof(ItemAttributes), "OnDestroy").Invoke(testCopy.GetComponent<ItemAttributes>(), null);
             Check(icon && PrefabFactory.Prefab.GetComponent<ItemAttributes>().icon == icon, "Destroying a purchased shelf item preserves the shared bazooka icon");
             float before = normal.batteryLife;
             for (int i = 0; i < 8; i++)
             {
                 // The gate is fetched each pass and its private "next" is set to negative
                 // infinity, so the cooldown is cleared and only ammo limits are tested.
-                FireGate controlGate = (FireGate)AccessTools.Field(typeof(BazookaBehaviour), "gate").GetValue(ctrlB);
-                AccessTools.Field(typeof(FireGate), "next").SetValue(controlGate, double.NegativeInfinity);
-                Check(ctrlGun.Shoot(), "TEST actual ItemGun shot beyond normal capacity: " + (i + 1));
+                FireGate testGate = (FireGate)AccessTools.Field(typeof(BazookaBehaviour), "gate").GetValue(testBazooka);
+                AccessTools.Field(typeof(FireGate), "next").SetValue(testGate, double.NegativeInfinity);
+                Check(testGun.Shoot(), "TEST actual ItemGun shot beyond normal capacity: " + (i + 1));
                 // Each shot is closed by ID so tracked rockets do not pile up across the eight
                 // iterations.
-                ctrlB.BazookaImpactRPC(i + 1, new Vector3(300, 100, 100), false, new PhotonMessageInfo());
+                testBazooka.BazookaImpactRPC(i + 1, new Vector3(300, 100, 100), false, new PhotonMessageInfo());
             }
             // Eight shots exceed the six-bar normal capacity.
-            Check(ctrlBattery.batteryLife == 100 && normal.batteryLife == before, "Eight TEST shots do not drain TEST or refill normal ammo");
-            Check(!ctrlGun.Shoot(), "TEST still rejects immediate repeat during normal cooldown");
-            ctrlBattery.RemoveFullBar(1);
-            Check(ctrlBattery.batteryLife == 100, "Scoped native RemoveFullBar protection only on TEST");
+            Check(testBattery.batteryLife == 100 && normal.batteryLife == before, "Eight TEST shots do not drain TEST or refill normal ammo");
+            Check(!testGun.Shoot(), "TEST still rejects immediate repeat during normal cooldown");
+            testBattery.RemoveFullBar(1);
+            Check(testBattery.batteryLife == 100, "Scoped native RemoveFullBar protection only on TEST");
             normal.RemoveFullBar(1);
             Check(normal.batteryLife < before, "Normal ammo still drains while TEST item exists");
             // Capacity follows the StartingAmmo config only after Initialize runs.
@@ -291,7 +290,7 @@ namespace RepoBazooka
             // checks.
             Plugin.StartingAmmo.Value = 6;
             PrefabFactory.Prefab.GetComponent<AmmoPolicy>().Initialize();
-            UnityEngine.Object.DestroyImmediate(ctrlG);
+            UnityEngine.Object.DestroyImmediate(testCopy);
         }
 
 
