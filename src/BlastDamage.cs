@@ -40,11 +40,11 @@ public static class BlastDamage
         var nearest = new Dictionary<EnemyHealth, Target>();
         var overlaps = Physics.OverlapSphere(centre, radius, ~0,
             QueryTriggerInteraction.Collide);
-        foreach (var v in overlaps)
+        foreach (var collider in overlaps)
         {
-            var health = Resolve(v);
+            var health = Resolve(collider);
             if (!health || !health.enabled || !health.gameObject.activeInHierarchy) continue;
-            var point = v.ClosestPoint(centre);
+            var point = collider.ClosestPoint(centre);
             float distance = Vector3.Distance(centre, point);
             if (Plugin.BlastLineOfSight.Value &&
                 !Visible(centre, point, health, launcher)) continue;

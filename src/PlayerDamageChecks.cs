@@ -69,7 +69,7 @@ namespace RepoBazooka
             check(PlayerBlastDamage.Apply(source-Vector3.right*10,launcher.transform,firingAvatar)==0, "Player outside configured radius receives no request");
             beforeSelf=calls;
             // Firing the same rocket id twice checks that impacts are handled only once.
-            Rocket player = launcher.TrackRocket(7001,source,Vector3.right,true); player.Shooter=firingAvatar;
+            Rocket rocket = launcher.TrackRocket(7001,source,Vector3.right,true); rocket.Shooter=firingAvatar;
             launcher.Impact(7001,source,true); launcher.Impact(7001,source,true); check(calls==beforeSelf+1, "Duplicate rocket impact dispatches player damage only once");
             MethodInfo hostCheck = AccessTools.Method(typeof(SemiFunc),"IsMasterClientOrSingleplayer");
             // The host check is swapped for a denying prefix, then put back to the always-true

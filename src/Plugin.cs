@@ -3,7 +3,6 @@ using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
 using Photon.Pun;
-using RepoBazooka;
 using REPOLib.Modules;
 using UnityEngine;
 

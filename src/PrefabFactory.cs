@@ -26,8 +26,8 @@ public static class PrefabFactory {
   // never varies; a configured price of 20 gives 5.
   Item.value=ScriptableObject.CreateInstance<Value>(); Item.value.name="ChubbyBazookaValue"; Item.value.valueMin=Plugin.ShopPrice.Value/4f; Item.value.valueMax=Item.value.valueMin;
   Item.itemVolume=SemiFunc.itemVolume.large; Item.itemSecretShopType=SemiFunc.itemSecretShopType.none;
-  ItemAttributes a=Prefab.GetComponent<ItemAttributes>(); a.item=Item; a.costOffset=new Vector3(0,0.4f,0); a.icon=Assets.ItemIcon();
-  Prefab.GetComponent<ItemEquippable>().ItemIcon=a.icon;
+  ItemAttributes attributes=Prefab.GetComponent<ItemAttributes>(); attributes.item=Item; attributes.costOffset=new Vector3(0,0.4f,0); attributes.icon=Assets.ItemIcon();
+  Prefab.GetComponent<ItemEquippable>().ItemIcon=attributes.icon;
   // The handgun renderers are hidden rather than destroyed, so references to them stay valid.
   foreach(var r in Prefab.GetComponentsInChildren<MeshRenderer>(true)) r.enabled=false; foreach(var r in Prefab.GetComponentsInChildren<SkinnedMeshRenderer>(true)) r.enabled=false;
   // Only solid colliders are removed; triggers kept from the handgun stay in place, and the two
@@ -51,7 +51,7 @@ public static class PrefabFactory {
   // colliders.
   var pg=Prefab.GetComponent<PhysGrabObject>(); pg.massOriginal=3.2f; pg.colliders.Clear();
   Prefab.AddComponent<BazookaBehaviour>(); Prefab.AddComponent<AmmoPolicy>();
-  if(Items.RegisterItem(a) == null) throw new InvalidOperationException("REPOLib refused bazooka registration.");
+  if(Items.RegisterItem(attributes) == null) throw new InvalidOperationException("REPOLib refused bazooka registration.");
   // The test copy is cloned from the finished prefab, so it inherits every change above; with a
   // shop maximum of 0 it never appears in the shop.
   TestPrefab=UnityEngine.Object.Instantiate(Prefab,Storage.transform,false); TestPrefab.name=TestItemId; TestItem=UnityEngine.Object.Instantiate(Item); TestItem.name=TestItemId; TestItem.itemName="Chubby Bazooka TEST"; TestItem.description="Host test bazooka. Infinite rockets; normal firing cooldown."; TestItem.maxAmountInShop=0; TestItem.maxAmount=2; TestItem.maxPurchase=false; TestPrefab.GetComponent<ItemAttributes>().item=TestItem; TestPrefab.GetComponent<BazookaBehaviour>().InfiniteAmmo=true; if(Items.RegisterItem(TestPrefab.GetComponent<ItemAttributes>())==null) throw new InvalidOperationException("REPOLib refused TEST bazooka registration."); Plugin.Log("BAZOOKA_PREFAB_READY: "+source.name+" -> "+ItemId+"; 2 physical colliders; embedded original mesh.");

@@ -23,11 +23,11 @@ public sealed class Rocket : MonoBehaviour
     public static Rocket Create(BazookaBehaviour owner, int shot, Vector3 position,
         Vector3 direction, bool authority)
     {
-        var indicator = new GameObject("ChubbyBazooka_Rocket");
-        indicator.transform.SetPositionAndRotation(position, Quaternion.LookRotation(direction));
-        Assets.Model("rocket", indicator.transform).transform.localScale = Vector3.one * 1.4f;
-        indicator.AddComponent<RocketTrail>();
-        var rocket = indicator.AddComponent<Rocket>();
+        var rocketObject = new GameObject("ChubbyBazooka_Rocket");
+        rocketObject.transform.SetPositionAndRotation(position, Quaternion.LookRotation(direction));
+        Assets.Model("rocket", rocketObject.transform).transform.localScale = Vector3.one * 1.4f;
+        rocketObject.AddComponent<RocketTrail>();
+        var rocket = rocketObject.AddComponent<Rocket>();
         rocket.Owner = owner; rocket.Shot = shot; rocket.Authority = authority;
         // At 18 units per second for 4 seconds a rocket flies at most 72 units.
         rocket.velocity = direction.normalized * Speed;
