@@ -118,7 +118,7 @@ public sealed class BazookaBehaviour : MonoBehaviour
         bool found = false;
         // All layers, triggers ignored.
         var hits = Physics.SphereCastAll(start, .06f, travel.normalized,
-            travel.magnitude, ~0, QueryTriggerInteraction.Ignore);
+            travel.magnitude, Physics.AllLayers, QueryTriggerInteraction.Ignore);
         foreach (var hit in hits)
         {
             // Keeps the nearest hit that isn't ignored, whatever order the hits come in.
@@ -139,7 +139,7 @@ public sealed class BazookaBehaviour : MonoBehaviour
         // catches them.
         if (!found)
         {
-            foreach (var collider in Physics.OverlapSphere(start, .055f, ~0,
+            foreach (var collider in Physics.OverlapSphere(start, .055f, Physics.AllLayers,
                          QueryTriggerInteraction.Ignore))
             {
                 if (IgnoreCollider(collider)) continue;

@@ -38,7 +38,7 @@ public static class BlastDamage
         float radius = Plugin.BlastRadius.Value;
         int damaged = 0;
         var nearest = new Dictionary<EnemyHealth, Target>();
-        var overlaps = Physics.OverlapSphere(centre, radius, ~0,
+        var overlaps = Physics.OverlapSphere(centre, radius, Physics.AllLayers,
             QueryTriggerInteraction.Collide);
         foreach (var collider in overlaps)
         {
